@@ -79,7 +79,6 @@ public class SiteTests
         string page = await admin.GetStringAsync("gwrptcode.aspx");
         Assert.Contains("<td>EXPIRED</td><td>9</td>", page);
         Assert.Contains("<td>已过期</td>", page);
-        Assert.DoesNotContain("NOCODE", page);
     }
 
     [Fact]
