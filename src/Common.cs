@@ -26,7 +26,7 @@ namespace Common
             {
                 try
                 {
-                    result = ProcessRequestInternal(new PageContext<TUser>(context, user));
+                    result = ProcessRequestInternal(new PageContext<TUser>(context));
                 }
                 catch (Exception ex)
                 {
@@ -45,19 +45,16 @@ namespace Common
     /// </summary>
     public class PageContext<TUser>
     {
-        public PageContext(HttpContext context, TUser user)
+        private HttpContext _Context;
+
+        public PageContext(HttpContext context)
         {
-            Context = context;
-            User = user;
+            _Context = context;
         }
-
-        public HttpContext Context { get; private set; }
-
-        public TUser User { get; private set; }
 
         public string GetString(string name)
         {
-            string value = Context.Request[name];
+            string value = _Context.Request[name];
             return string.IsNullOrEmpty(value) ? null : value;
         }
 

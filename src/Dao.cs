@@ -92,10 +92,10 @@ namespace Dao
         /// </summary>
         public SysUser Login(string userName, string password)
         {
-            DataRowReader R = Read("SELECT USER_ID, USER_NAME FROM SYS_USER WHERE USER_NAME = @name AND PASSWORD = @password", "@name", userName, "@password", password).FirstOrDefault();
+            DataRowReader R = Read("SELECT USER_ID FROM SYS_USER WHERE USER_NAME = @name AND PASSWORD = @password", "@name", userName, "@password", password).FirstOrDefault();
             if (R == null)
                 return null;
-            SysUser user = new SysUser { UserID = R.GetInt("USER_ID"), UserName = R.GetString("USER_NAME") };
+            SysUser user = new SysUser { UserID = R.GetInt("USER_ID") };
             foreach (DataRowReader right in Read("SELECT RIGHT_CODE, TARGET_ID FROM SYS_USER_RIGHT WHERE USER_ID = @id", "@id", user.UserID))
                 user.Rights.Add(Tuple.Create(right.GetString("RIGHT_CODE"), right.GetString("TARGET_ID")));
             return user;

@@ -10,8 +10,6 @@ namespace Model
     {
         public int UserID { get; set; }
 
-        public string UserName { get; set; }
-
         public List<Tuple<string, string>> Rights = new List<Tuple<string, string>>();
 
         public bool HasRight(string code)
