@@ -104,7 +104,6 @@ public class GwAuditCacheHandler : PageHandler<Model.SysUser>
                           R.GetString("HASH_CODE"),
                           (int)AuditingStatus.Waitting_Identify,
                           GetStatusText(AuditingStatus.Waitting_Identify));
-                    sb.AppendFormat("</a>");
 
                     sb.AppendFormat("</td>");
                     sb.AppendFormat("</tr>");

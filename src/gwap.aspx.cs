@@ -3,6 +3,7 @@ using Common;
 using Dao;
 using System.Collections.Generic;
 using System.Text;
+using System.Web;
 using Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -65,9 +66,9 @@ public class GwApHandler : PageHandler<Model.SysUser>
             {
                 html += "<tr >";
                 html += "<td>" + gwap.ApID + "</td>";
-                html += "<td>" + gwap.ApName + "</td>";
+                html += "<td>" + HttpUtility.HtmlEncode(gwap.ApName) + "</td>";
                 html += "<td>" + gwap.ApPort + "</td>";
-                html += "<td style=\"word-wrap: break-word; word-break: break-all; overflow: hidden;\">" + gwap.AccessCode + "</td>";
+                html += "<td style=\"word-wrap: break-word; word-break: break-all; overflow: hidden;\">" + HttpUtility.HtmlEncode(gwap.AccessCode) + "</td>";
                 html += "<td> <div class=\"text-muted\">" + GetAlarmExpressionText(gwap) + "</div></td>";
                 //操作列
                 html += "<td>";

@@ -4,6 +4,7 @@ using Model;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Web;
 
 
 /// <summary>
@@ -29,9 +30,9 @@ public partial class GwRptCode : PageBase<SysUser>
             foreach (RptCode rpt in dataList)
             {
                 html.AppendFormat("<tr class=\"row-{0}\"><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td>",
-                                                        index++ % 2, rpt.OldCode, rpt.NewCode, rpt.CreateTime, rpt.Remark);
+                                                        index++ % 2, HttpUtility.HtmlEncode(rpt.OldCode), HttpUtility.HtmlEncode(rpt.NewCode), rpt.CreateTime, HttpUtility.HtmlEncode(rpt.Remark));
                 html.AppendFormat("<td><a href=\"javascript:disEdit('{0}');\" class=\"action-edit btn btn-xs btn-success operator\">编辑</a></td><td><a href=\"javascript:disDel('{0}');\" class=\"action-delete btn btn-xs btn-default operator\">删除</a></td></tr>",
-                                                        rpt.OldCode);
+                                                        Uri.EscapeDataString(HttpUtility.JavaScriptStringEncode(rpt.OldCode)));
             }
             ViewState["list"] = html.ToString();
         }

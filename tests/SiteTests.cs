@@ -74,11 +74,11 @@ public class SiteTests
     public async Task RptCodeSaveChangesNewCodeAndRemark()
     {
         HttpClient admin = await SignIn("admin");
-        Assert.True(await Succeeds(admin, Rpt, "action", "save", "oldCode", "EXPIRED", "newCode", "9", "remark", "已过期"));
+        Assert.True(await Succeeds(admin, Rpt, "action", "save", "oldCode", "EXPIRED", "newCode", "9", "remark", "超时&过期"));
         Assert.False(await Succeeds(admin, Rpt, "action", "save", "oldCode", "NOCODE", "newCode", "9"));
         string page = await admin.GetStringAsync("gwrptcode.aspx");
         Assert.Contains("<td>EXPIRED</td><td>9</td>", page);
-        Assert.Contains("<td>已过期</td>", page);
+        Assert.Contains("<td>超时&amp;过期</td>", page);
     }
 
     [Fact]
@@ -121,12 +121,13 @@ public class SiteTests
     public async Task ApSaveUpdatesAp()
     {
         HttpClient admin = await SignIn("admin");
-        Assert.True(await Succeeds(admin, Ap, "action", "save", "apid", "3", "apName", "AP3b", "apPort", "7013", "accessCode", "code3b",
+        Assert.True(await Succeeds(admin, Ap, "action", "save", "apid", "3", "apName", "AP3b", "apPort", "7013", "accessCode", "code3&b",
             "cmSegments", "139", "cuSegments", "186", "ctSegments", "189", "apInThreshold", "20", "apPendingThreshold", "300"));
         JsonNode ap = await Data(admin, Ap, "action", "getAp", "apid", "3");
-        Assert.Equal(["AP3b", "7013", "code3b", "139", "186", "189"],
+        Assert.Equal(["AP3b", "7013", "code3&b", "139", "186", "189"],
             new[] { "ApName", "ApPort", "AccessCode", "CMSegments", "UNSegments", "CTSegments" }.Select(k => ap[k]!.ToString()));
         string rows = (string)(await Data(admin, Ap, "action", "loadToGwApPageList"))["Item1"]!;
+        Assert.Contains("code3&amp;b", rows);
         Assert.Contains("20条/5分钟", rows);
         Assert.Contains("300条", rows);
     }
