@@ -301,8 +301,8 @@ namespace Dao
             AddFilter(where, args, "CLIENT_NAME", clientName, true);
             AddFilter(where, args, "LINKMAN", linkman, true);
             AddFilter(where, args, "PHONE", phone, false);
-            return Read("SELECT CLIENT_ID, CLIENT_NAME FROM GW_CLIENT" + where + " ORDER BY CLIENT_ID", args.ToArray())
-                .Select(R => new GwClient { ClientID = R.GetString("CLIENT_ID"), ClientName = R.GetString("CLIENT_NAME") }).ToList();
+            return Read("SELECT CLIENT_ID FROM GW_CLIENT" + where + " ORDER BY CLIENT_ID", args.ToArray())
+                .Select(R => new GwClient { ClientID = R.GetString("CLIENT_ID") }).ToList();
         }
     }
 

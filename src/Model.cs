@@ -62,7 +62,6 @@ namespace Model
     public class GwClient
     {
         public string ClientID { get; set; }
-        public string ClientName { get; set; }
     }
 
     /// <summary>
