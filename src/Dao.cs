@@ -138,12 +138,12 @@ namespace Dao
             return ToList(Read("SELECT * FROM GW_AP ORDER BY AP_ID LIMIT @size OFFSET @offset", "@size", pageSize, "@offset", (pageIndex - 1) * pageSize));
         }
 
-        public bool IsNameEixsts(string apName, int apid)
+        public bool IsNameExists(string apName, int apid)
         {
             return Count("SELECT COUNT(*) FROM GW_AP WHERE AP_NAME = @name AND AP_ID <> @id", "@name", apName, "@id", apid) > 0;
         }
 
-        public bool IsPortExits(int apPort, int apid)
+        public bool IsPortExists(int apPort, int apid)
         {
             return Count("SELECT COUNT(*) FROM GW_AP WHERE AP_PORT = @port AND AP_ID <> @id", "@port", apPort, "@id", apid) > 0;
         }

@@ -116,10 +116,10 @@ public class GwApHandler : PageHandler<Model.SysUser>
         if (apid == 0)
             throw new System.ArgumentException("APID参数异常！");
         //判断名称是否重名
-        if (_Dao.IsNameEixsts(apName, apid))
+        if (_Dao.IsNameExists(apName, apid))
             throw new System.Exception("接入点名称重复，请重新输入！");
         //监听端口判断是否重复
-        if (_Dao.IsPortExits(apPort, apid))
+        if (_Dao.IsPortExists(apPort, apid))
             throw new System.Exception("接入点监听端口重复，请重新输入！");
 
         Model.GwAp gwap = new Model.GwAp();
