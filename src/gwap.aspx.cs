@@ -83,7 +83,7 @@ public class GwApHandler : PageHandler<Model.SysUser>
         }
 
 
-        return new JsonPageResult(true, new Tuple<string, int>(html.ToString(), totalCount));
+        return new JsonPageResult(true, new Tuple<string, int>(html, totalCount));
     }
 
     public override JsonPageResult ProcessRequestInternal(PageContext<Model.SysUser> context)
