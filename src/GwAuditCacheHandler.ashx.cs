@@ -154,11 +154,11 @@ public class GwAuditCacheHandler : PageHandler<Model.SysUser>
     private JsonPageResult SaveAudit(PageContext<SysUser> context)
     {
         AuditingStatus status = (AuditingStatus)context.GetInt("status");
-        string hashCodes = context.GetString("hashCode");
+        string hashCode = context.GetString("hashCode");
         using (GwAuditCacheDao dao = new GwAuditCacheDao())
         {
-            if (!dao.UpdateCacheStatus(hashCodes, status))
-                throw new Exception("审核过程发生错误！" + hashCodes);
+            if (!dao.UpdateCacheStatus(hashCode, status))
+                throw new Exception("审核过程发生错误！" + hashCode);
 
             return new JsonPageResult(true, "短信审核完成！");
         }
